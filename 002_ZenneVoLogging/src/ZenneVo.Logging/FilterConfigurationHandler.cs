@@ -19,7 +19,7 @@ namespace ZenneVo.Logging
 		/// <returns></returns>
 		public virtual object Create(object parent, object context, XmlNode node)
 		{
-			LogConfiguration config=new LogConfiguration();
+			FilterConfiguration config=new FilterConfiguration();
 
 			//load from xml
 			config.LoadFromXml(node);

@@ -259,6 +259,6 @@ namespace ZenneVo.Provider
     private Hashtable _indexValues; 
     private ArrayList _providers; 
     private bool      _readOnly; 
-    private string    defaultProvider_ = null; 
+    private string    defaultProvider_ = String.Empty; 
   }    //class ProviderCollection 
 }    //namespace ZenneVo.Provider
