@@ -145,7 +145,9 @@ namespace ZenneVo.Tests
 		[Fact]
 		public void SessionProviderBuffersUntilAnErrorAndDropsTheOldest()
 		{
+			// Mono reads configuration through the web host once HttpContext.Current is set: read it first.
 			Assert.NotNull(Log.Providers["Session"]);
+			Assert.NotNull(ZenneVo.Data.DataManager.Providers.Default);
 			HttpContext context = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
 			SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer(
 				"session", new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true,
