@@ -39,5 +39,14 @@ namespace ZenneVo.Tests
 			Assert.Throws<ArgumentException>(() => Reflector.SetPropertyValue(filter, "Missing", "1"));
 			Assert.Contains(typeof(AndFilter), Reflector.FindTypes(type.Assembly, typeof(FilterProvider), true, false).ToArray());
 		}
+
+		[Fact]
+		public void InternalResourceReadsEmbeddedScripts()
+		{
+			System.Reflection.Assembly assembly = typeof(ZenneVo.Logging.Data.DbLogProvider).Assembly;
+			Assert.StartsWith("SELECT '*'", InternalResource.GetResourceString(assembly, "ZenneVo.Logging.Data.Scripts.SQL.Installer.VersionCheck.sql", false));
+			Assert.Null(InternalResource.GetResourceString(assembly, "Missing.sql", false));
+			Assert.Null(InternalResource.GetResourceString(null, "Missing.sql", true));
+		}
 	}
 }

@@ -38,7 +38,7 @@ namespace ZenneVo.Logging.Data
 				{
 
 					string resource = (string) InternalResource.GetResourceString(this,
-						"ZenneVo.Portal.Data.Scripts.SQL.Installer.VersionCheck.sql",
+						"ZenneVo.Logging.Data.Scripts.SQL.Installer.VersionCheck.sql",
 						true);
 
 					string version = provider.ExecuteScalar(resource).ToString().Trim();

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using ZenneVo.Provider;
 
 namespace ZenneVo.Logging.Data
@@ -11,7 +12,9 @@ namespace ZenneVo.Logging.Data
 		static InstallSupport()
 		{
 			controllers_ = new ProviderBaseCollection();
-			controllers_.Add(new DbLogProvider());
+			DbLogProvider provider = new DbLogProvider();
+			provider.Initialize("DbLogProvider", new NameValueCollection());
+			controllers_.Add(provider);
 		}
 
 		/// <summary>Ctor</summary>

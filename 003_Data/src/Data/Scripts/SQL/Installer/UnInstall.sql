@@ -1,0 +1,4 @@
+DROP PROCEDURE Logger_SaveLog
+GO
+DROP TABLE Logger_Log
+GO
