@@ -179,7 +179,7 @@ class Session
 		w.Write((ushort)(1 + 4 + name.Length + 1 + 4));
 		w.Write((byte)1);
 		w.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
-		w.Write(name.Length > 0 ? (byte)((name.Length) / 2) : (byte)0);
+		w.Write((byte)(name.Length / 2));
 		w.Write(name);
 		w.Write(new byte[] { 16, 0, 0x0F, 0xA0 });
 		DoneToken(w, Done, 0, 0, 0);

@@ -54,12 +54,12 @@ namespace ZenneVo.Tests
 			return (int)save.Parameters.Find("Id").Value;
 		}
 
-		static ArrayList List(DataProvider provider, int minId)
+		static ArrayList List(DataProvider provider, int minId, IDataFactory factory = null)
 		{
 			Procedure list = new Procedure("Items_List");
 			list.Parameters.Add(new Parameter("MinId", DbType.Int32) { Value = minId });
 			ArrayList items = new ArrayList();
-			provider.Execute(list, new ItemFactory(provider), items);
+			provider.Execute(list, factory ?? new ItemFactory(provider), items);
 			return items;
 		}
 
@@ -93,17 +93,12 @@ namespace ZenneVo.Tests
 		{
 			DataProvider provider = Provider();
 			Save(provider, "Widget", 1.0, DateTime.Now, Guid.NewGuid(), 1);
-			Procedure list = new Procedure("Items_List");
-			list.Parameters.Add(new Parameter("MinId", DbType.Int32) { Value = 0 });
-			ArrayList errors = new ArrayList();
-			Assert.Throws<ArgumentOutOfRangeException>(() => provider.Execute(list, new MissingColumnFactory(provider), errors));
-			Assert.Equal("fallback", new MissingColumnFactory(provider).Ignored);
+			Assert.Throws<ArgumentOutOfRangeException>(() => List(provider, 0, new MissingColumnFactory(provider)));
 		}
 
 		class MissingColumnFactory : IDataFactory
 		{
 			readonly DataProvider provider_;
-			public string Ignored = "fallback";
 			public MissingColumnFactory(DataProvider provider) { provider_ = provider; }
 			public void CreateItem(IList target, IDataRecord record)
 			{

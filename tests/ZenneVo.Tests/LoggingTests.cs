@@ -26,12 +26,12 @@ namespace ZenneVo.Tests
 		}
 
 		// Reads a log file until it holds the text or the time runs out.
-		internal static string WaitFor(string path, string text, int seconds = 5)
+		static string WaitFor(string path, string text, int seconds)
 		{
 			string content = string.Empty;
 			for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(100))
 			{
-				content = File.Exists(path) ? File.ReadAllText(path) : string.Empty;
+				content = Read(path);
 				if (content.Contains(text)) break;
 			}
 			return content;
