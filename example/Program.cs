@@ -42,7 +42,7 @@ namespace ZenneVo.Example
 			Console.WriteLine("Installer: {0} {1}, data source {2}", logger.Name, logger.ComponentVersion, logger.DatasourceVersion);
 			logger.Selected = true;
 			Installer.InstallSelected(components);
-			Console.WriteLine("Install: " + logger.Messages[logger.Messages.Count - 1]);
+			Console.WriteLine("Install: {0}, data source {1}", logger.Messages[logger.Messages.Count - 1], logger.DatasourceVersion);
 
 			((LogProvider)Log.Providers["Database"].GetNextInstance()).Write(Level.Warning, "Example", "Database", "Stored in Logger_Log");
 			DataProvider data = (DataProvider)DataManager.Providers.Default.GetNextInstance();

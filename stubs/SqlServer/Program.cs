@@ -58,6 +58,13 @@ class Session
 		{
 			db = new SqliteConnection(Program.ConnectionString);
 			db.Open();
+			// SQL Server's OBJECT_ID(name): a number for a table that sqlite_master holds, else NULL.
+			db.CreateFunction("OBJECT_ID", (string name) =>
+			{
+				using SqliteCommand find = new SqliteCommand("SELECT rowid FROM sqlite_master WHERE type = 'table' AND name = $name COLLATE NOCASE", db);
+				find.Parameters.AddWithValue("$name", name);
+				return (long?)find.ExecuteScalar();
+			});
 			while (Receive(out byte type, out byte status, out byte[] data))
 			{
 				MemoryStream response = new MemoryStream();

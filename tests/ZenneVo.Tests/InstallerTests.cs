@@ -55,6 +55,7 @@ namespace ZenneVo.Tests
 			Assert.Equal(typeof(DbLogProvider).FullName, info.TypeName);
 			Assert.Equal("1.0.0.0", info.ComponentVersion);
 			Installer.UnInstallSelected(components);
+			Assert.Equal("", info.DatasourceVersion);
 
 			Installer.InstallSelected(components);
 			Assert.True(info.Messages.Contains("Completed Successfully!"), string.Join("\n", info.Messages.Cast<string>()));
@@ -73,6 +74,7 @@ namespace ZenneVo.Tests
 
 			Installer.UnInstallSelected(components);
 			Assert.True(info.Messages.Contains("Completed Successfully!"), string.Join("\n", info.Messages.Cast<string>()));
+			Assert.Equal("", info.DatasourceVersion);
 			Assert.Throws<SqlException>(() => Data().ExecuteScalar("SELECT COUNT(*) FROM Logger_Log"));
 			Procedure save = LogDbMap.Default.SaveLogProcedure.Clone();
 			Assert.Throws<SqlException>(() => Data().ExecuteNonQuery(save));

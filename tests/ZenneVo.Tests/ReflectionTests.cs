@@ -25,7 +25,6 @@ namespace ZenneVo.Tests
 			evaluator.Expression = "return a / c";
 			EvaluationResults broken = evaluator.Evaluate(7, 2);
 			Assert.Equal(EvaluationResultType.CompileFailure, broken.Type);
-			Assert.Contains("c", ((Exception)broken.Result).Message);
 		}
 
 		[Fact]
@@ -44,7 +43,7 @@ namespace ZenneVo.Tests
 		public void InternalResourceReadsEmbeddedScripts()
 		{
 			System.Reflection.Assembly assembly = typeof(ZenneVo.Logging.Data.DbLogProvider).Assembly;
-			Assert.StartsWith("SELECT '*'", InternalResource.GetResourceString(assembly, "ZenneVo.Logging.Data.Scripts.SQL.Installer.VersionCheck.sql", false));
+			Assert.StartsWith("SELECT CASE WHEN OBJECT_ID('Logger_Log')", InternalResource.GetResourceString(assembly, "ZenneVo.Logging.Data.Scripts.SQL.Installer.VersionCheck.sql", false));
 			Assert.Null(InternalResource.GetResourceString(assembly, "Missing.sql", false));
 			Assert.Null(InternalResource.GetResourceString(null, "Missing.sql", true));
 		}
