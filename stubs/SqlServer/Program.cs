@@ -306,6 +306,7 @@ class Session
 		r.ReadUInt16();
 		List<(string Name, bool Output, TdsType Type)> parameters = new();
 		Dictionary<string, object> variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+		string notSupplied = null;
 		while (r.BaseStream.Position < r.BaseStream.Length)
 		{
 			string parameter = new string(r.ReadChars(r.ReadByte()));
@@ -313,6 +314,14 @@ class Session
 			TdsType type = TdsType.Read(r);
 			variables[parameter] = type.ReadValue(r);
 			parameters.Add((parameter, (status & 0x01) != 0, type));
+			// The default-value flag: no procedure here declares defaults, so the parameter is not supplied.
+			if ((status & 0x02) != 0) notSupplied ??= parameter;
+		}
+		if (notSupplied != null)
+		{
+			ErrorToken(w, $"Procedure or function '{name}' expects parameter '{notSupplied}', which was not supplied.");
+			DoneToken(w, DoneProc, Error, 0, 0);
+			return;
 		}
 
 		if (!Program.Procedures.TryGetValue(ProcedureName(name), out string body))

@@ -41,10 +41,10 @@ namespace ZenneVo.Tests
 			}
 		}
 
-		static int Save(DataProvider provider, object name, object price, object made, object code, object qty)
+		static int Save(DataProvider provider, object name, object price, object made, object code, object qty, bool nameNullable = true)
 		{
 			Procedure save = new Procedure("Items_Save");
-			save.Parameters.Add(new Parameter("Name", DbType.AnsiString, 50, true) { Value = name });
+			save.Parameters.Add(new Parameter("Name", DbType.AnsiString, 50, nameNullable) { Value = name });
 			save.Parameters.Add(new Parameter("Price", DbType.Double) { Value = price });
 			save.Parameters.Add(new Parameter("Made", DbType.DateTime) { Value = made });
 			save.Parameters.Add(new Parameter("Code", DbType.Guid) { Value = code });
@@ -83,8 +83,10 @@ namespace ZenneVo.Tests
 		{
 			DataProvider provider = Provider();
 			Save(provider, "", double.NaN, DateTime.MinValue, Guid.Empty, null);
+			Save(provider, null, double.NaN, DateTime.MinValue, Guid.Empty, null, false);
 			object[] row = (object[])List(provider, 1)[0];
 			Assert.Equal(new object[] { 1, "none", double.NaN, DateTime.MinValue, Guid.Empty, false, -7 }, row);
+			Assert.Equal("none", ((object[])List(provider, 2)[0])[1]);
 			Assert.Equal(0, provider.ExecuteScalar("SELECT COUNT(*) FROM Items WHERE Name IS NOT NULL OR Price IS NOT NULL OR Made IS NOT NULL OR Code IS NOT NULL OR Qty IS NOT NULL"));
 		}
 
@@ -114,6 +116,7 @@ namespace ZenneVo.Tests
 			Assert.Equal(3, provider.ExecuteNonQuery(
 				"INSERT INTO Items (Id) VALUES (1)\r\nGO\r\nINSERT INTO Items (Id) VALUES (2); INSERT INTO Items (Id) VALUES (3)\r\nGO"));
 			Assert.Equal(6, provider.ExecuteScalar("UPDATE Items SET Qty = Id\r\nGO\r\nSELECT SUM(Qty) FROM Items\r\nGO\r\n"));
+			Assert.Equal(1, provider.ExecuteScalar("SELECT Id AS AMIGO FROM Items ORDER BY AMIGO"));
 		}
 
 		[Fact]

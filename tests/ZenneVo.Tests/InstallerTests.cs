@@ -63,7 +63,7 @@ namespace ZenneVo.Tests
 
 			string source = "Db" + Guid.NewGuid().ToString("N");
 			Log.Write(Level.Error, source, "Storage", "stored", "all fields");
-			Log.Write(Level.Info, source, "Storage", "filtered out");
+			LoggingTests.CallsReturnPooledInstances(() => Log.Write(Level.Info, source, "Storage", "filtered out"));
 			ArrayList rows = Rows(source);
 			Assert.Single(rows);
 			object[] row = (object[])rows[0];

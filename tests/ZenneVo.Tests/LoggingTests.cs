@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
@@ -15,6 +16,10 @@ namespace ZenneVo.Tests
 {
 	public class LoggingTests
 	{
+		// Read before the session test: once HttpContext.Current is set, Mono reads appSettings through the web host.
+		static readonly string MailDirectory;
+		static LoggingTests() { MailDirectory = ConfigurationManager.AppSettings["MailDirectory"]; }
+
 		static LogProvider Get(string name)
 		{
 			return (LogProvider)Log.Providers[name].GetNextInstance();
@@ -42,6 +47,15 @@ namespace ZenneVo.Tests
 			return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
 		}
 
+		// The pooled filters and providers (poolSize 1) must get back what the calls borrow: after one call, five more make them create next to nothing.
+		internal static void CallsReturnPooledInstances(Action call)
+		{
+			call();
+			int created = CountedFilter.Created + CountedLog.Created;
+			for (int i = 0; i < 5; i++) call();
+			Assert.InRange(CountedFilter.Created + CountedLog.Created - created, 0, 2);
+		}
+
 		[Fact]
 		public void WriteAndFailReachActiveRootProvidersOnly()
 		{
@@ -53,12 +67,16 @@ namespace ZenneVo.Tests
 			{
 				Log.Write(Level.Warning, "Tests", "Root", message, "more");
 				Log.Fail(new InvalidOperationException("failed " + message), "FailSource");
+				LogEvent evening = new LogEvent(Level.Info, "Tests", "evening");
+				evening.Timestamp = new DateTime(2024, 1, 2, 21, 5, 0);
+				new ConsoleLogProvider().Write(evening);
 			}
 			finally { Console.SetOut(old); }
 
 			string year = DateTime.Now.ToString("yyyy");
 			Assert.Contains("512|Warning|Tests|Root|" + message + "|more|" + year, console.ToString());
 			Assert.Contains("256|Error|FailSource||failed " + message + "|System.InvalidOperationException", console.ToString());
+			Assert.Contains("[20240102 210500] Info: Tests", console.ToString());
 			string file = Read("logs/" + DateTime.Now.ToString("yyyyMMdd") + "/all.log");
 			Assert.Contains("Warning: Tests " + message, file);
 			Assert.Contains("Error: FailSource failed " + message, file);
@@ -115,11 +133,12 @@ namespace ZenneVo.Tests
 			Assert.Contains("-- ZenneVo", error);
 			Assert.Contains("Importance: high", error);
 			Assert.Contains("Importance: low", WaitForMail(source + " : Chatty"));
+			CallsReturnPooledInstances(() => Get("Mail").Write(Level.Verbose, source, "Pooled", "all fine"));
 		}
 
 		static string WaitForMail(string subject)
 		{
-			string folder = Path.Combine(ConfigurationManager.AppSettings["MailDirectory"], "new");
+			string folder = Path.Combine(MailDirectory, "new");
 			for (int i = 0; i < 100; i++, Thread.Sleep(100))
 			{
 				if (!Directory.Exists(folder)) continue;
@@ -134,20 +153,35 @@ namespace ZenneVo.Tests
 		public void BufferedProviderForwardsOnItsIntervalOrAtOnce()
 		{
 			string now = Unique("now");
-			Get("Immediate").Write(Level.Info, "Tests", now);
+			CallsReturnPooledInstances(() => Get("Immediate").Write(Level.Info, "Tests", now));
 			Assert.Contains(now, Read("logs/immediate.log"));
 
 			string later = Unique("later");
 			Get("Buffered").Write(Level.Info, "Tests", later);
 			Assert.Contains(later, WaitFor("logs/buffered.log", later, 4));
+			int created = CountedLog.Created;
+			Thread.Sleep(2500);
+			Assert.Equal(created, CountedLog.Created);
+
+			BufferedLogProvider disposed = new BufferedLogProvider();
+			disposed.Initialize("Disposed", new NameValueCollection { { "TargetProviderNames", "BufferTarget" }, { "OutputInterval", "600" } });
+			Thread.Sleep(200);
+			string last = Unique("last");
+			disposed.Write(Level.Info, "Tests", last);
+			disposed.Dispose();
+			Assert.Contains(last, Read("logs/buffered.log"));
 		}
 
 		[Fact]
-		public void SessionProviderBuffersUntilAnErrorAndDropsTheOldest()
+		public void SessionProviderBuffersUntilAnErrorOrAFullBuffer()
 		{
 			// Mono reads configuration through the web host once HttpContext.Current is set: read it first.
 			Assert.NotNull(Log.Providers["Session"]);
+			Assert.NotNull(FilterManager.Providers["Counted"]);
 			Assert.NotNull(ZenneVo.Data.DataManager.Providers.Default);
+			string outside = Unique("o");
+			CallsReturnPooledInstances(() => Get("Session").Write(Level.Info, "Tests", outside));
+			Assert.Contains(outside, Read("logs/session.log"));
 			HttpContext context = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
 			SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer(
 				"session", new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true,
@@ -159,13 +193,14 @@ namespace ZenneVo.Tests
 				LogProvider session = Get("Session");
 				for (int i = 0; i < 20; i++)
 					session.Write(Level.Info, "Tests", run + "-" + i + ";");
-				Assert.DoesNotContain(run, Read("logs/session.log"));
-				Assert.Equal(16, ((System.Collections.ArrayList)context.Session["ZenneVo.Logging.Web.SessionLogBuffer"]).Count);
+				string written = Read("logs/session.log");
+				Assert.Contains(run + "-0;", written);
+				Assert.Contains(run + "-15;", written);
+				Assert.DoesNotContain(run + "-16;", written);
+				Assert.Equal(4, ((System.Collections.ArrayList)context.Session["ZenneVo.Logging.Web.SessionLogBuffer"]).Count);
 
 				session.Write(Level.Error, "Tests", run + "-error;");
-				string written = Read("logs/session.log");
-				Assert.DoesNotContain(run + "-4;", written);
-				Assert.Contains(run + "-5;", written);
+				written = Read("logs/session.log");
 				Assert.Contains(run + "-19;", written);
 				Assert.Contains(run + "-error;", written);
 				Assert.Empty((System.Collections.ArrayList)context.Session["ZenneVo.Logging.Web.SessionLogBuffer"]);
@@ -188,8 +223,21 @@ namespace ZenneVo.Tests
 		public void ProviderFailureIsWrittenToTheExceptionProvider()
 		{
 			File.Delete("logs/broken.log");
-			Get("Broken").Write(Level.Info, "Tests", "lost");
+			CallsReturnPooledInstances(() => Get("Broken").Write(Level.Info, "Tests", "lost"));
 			Assert.Contains("ZenneVo.Logging.LogProvider.HandleException()|", Read("logs/broken.log"));
 		}
+	}
+
+	// A filter and a log provider that count the instances their pools create.
+	public class CountedFilter : LevelFilter
+	{
+		public static int Created;
+		public CountedFilter() { Interlocked.Increment(ref Created); }
+	}
+
+	public class CountedLog : FileLogProvider
+	{
+		public static int Created;
+		public CountedLog() { Interlocked.Increment(ref Created); }
 	}
 }

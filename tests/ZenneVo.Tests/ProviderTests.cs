@@ -23,6 +23,11 @@ namespace ZenneVo.Tests
 			providers.Remove("Errors");
 			Assert.Same(FilterManager.Providers["FromDb"], providers["FromDb"]);
 			Assert.Same(providers[0], providers.Default);
+
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<Log><providers><add name='Kept' type='ZenneVo.Logging.LevelFilter, ZenneVo.Logging' /><remove /><remove name='Missing' /></providers></Log>");
+			LogConfiguration config = (LogConfiguration)new LogConfigurationHandler().Create(null, null, doc.DocumentElement);
+			Assert.NotNull(config.Providers["Kept"]);
 		}
 
 		[Fact]

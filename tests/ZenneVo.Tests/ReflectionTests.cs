@@ -25,6 +25,7 @@ namespace ZenneVo.Tests
 			evaluator.Expression = "return a / c";
 			EvaluationResults broken = evaluator.Evaluate(7, 2);
 			Assert.Equal(EvaluationResultType.CompileFailure, broken.Type);
+			Assert.Contains("CS0103", ((Exception)broken.Result).Message);
 		}
 
 		[Fact]
@@ -36,6 +37,12 @@ namespace ZenneVo.Tests
 			Reflector.SetPropertyValue(filter, "MaxLevel", "512");
 			Assert.Equal(512, Reflector.GetPropertyValue(filter, "MaxLevel"));
 			Assert.Throws<ArgumentException>(() => Reflector.SetPropertyValue(filter, "Missing", "1"));
+			Assert.Null(Reflector.GetType("ZenneVo.Logging", "Filter", true));
+			ZenneVo.Data.Parameter parameter = new ZenneVo.Data.Parameter("Name", System.Data.DbType.AnsiString);
+			Reflector.SetPropertyValue(parameter, "Value", "text");
+			Assert.Equal("text", parameter.Value);
+			Reflector.SetPropertyValue(parameter, "Value", (object)null);
+			Assert.Null(parameter.Value);
 			Assert.Contains(typeof(AndFilter), Reflector.FindTypes(type.Assembly, typeof(FilterProvider), true, false).ToArray());
 		}
 

@@ -147,7 +147,7 @@ namespace ZenneVo.Data.SqlClient
          scriptText = scriptText.Trim();
 
          // Из скрипта надо удалить лишние команды GO
-         if (scriptText.EndsWith("GO"))
+         if (scriptText.EndsWith("   GO"))
          {
             scriptText = scriptText.Substring(0, scriptText.Length-2);
          }
@@ -205,7 +205,7 @@ namespace ZenneVo.Data.SqlClient
          scriptText = scriptText.Trim();
 
          // Из скрипта надо удалить лишние команды GO
-         if (scriptText.EndsWith("GO"))
+         if (scriptText.EndsWith("   GO"))
          {
             scriptText = scriptText.Substring(0, scriptText.Length-2);
          }

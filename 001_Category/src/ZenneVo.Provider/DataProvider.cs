@@ -228,7 +228,7 @@ namespace ZenneVo.Data
                   s = (string)prm.Value;
                }
 
-               if (prm.Nullable && s.Length == 0)
+               if ((prm.Nullable && s.Length == 0) || (prm.Value == null))
                {
                   iPrm.Value = DBNull.Value;
                }

@@ -13,11 +13,12 @@ namespace ZenneVo.Logging
 	public class BufferedLogProvider:LogProvider
 	{
 		private string targetProviderNames_=string.Empty;
-		private string[] targetProviders_=null;
+		private string[] targetProviders_=new string[0];
 		private int outputInterval_=60;
 		private Timer timer_=null;
 		private int initialBufferSize_=512;
 		private ArrayList activeBuffer_=null;
+		private object targetsLock_=new object();
 		
 
 		#region Constructors
@@ -55,7 +56,7 @@ namespace ZenneVo.Logging
 
 				
 				//enter lock to be thread safe
-				lock(targetProviderNames_)
+				lock(targetsLock_)
 				{
 					//check value
 					if(value==null)
@@ -228,8 +229,16 @@ namespace ZenneVo.Logging
 				{
 					//borrow instance
 					filter=(FilterProvider)provider.GetNextInstance();
-					if(!filter.Accept(item))
-						return;
+					try
+					{
+						if(!filter.Accept(item))
+							return;
+					}
+					finally
+					{
+						//return filter so it can be reused by another thread
+						filter.ReturnToPool();
+					}
 				}
 				
 				//handle delay?
@@ -285,7 +294,15 @@ namespace ZenneVo.Logging
 							LogProvider log=(LogProvider)provider.GetNextInstance();
 							if(log!=null)
 							{
-								log.Write(item);
+								try
+								{
+									log.Write(item);
+								}
+								finally
+								{
+									//return provider so it can be reused by another thread
+									log.ReturnToPool();
+								}
 							}
 						}
 					}
@@ -328,7 +345,15 @@ namespace ZenneVo.Logging
 							LogProvider log=(LogProvider)provider.GetNextInstance();
 							if(log!=null)
 							{
-								log.Write(items);
+								try
+								{
+									log.Write(items);
+								}
+								finally
+								{
+									//return provider so it can be reused by another thread
+									log.ReturnToPool();
+								}
 							}
 						}
 					}
@@ -344,9 +369,9 @@ namespace ZenneVo.Logging
 
 		private void TimeoutCallback(object state)
 		{
-			//make sure object is not disposed
+			//a callback already queued when the object was disposed has nothing left to do
 			if(IsDisposed)
-				throw new ObjectDisposedException(Name,"This log has been disposed.");
+				return;
 
 			try
 			{
@@ -410,6 +435,9 @@ namespace ZenneVo.Logging
 							timer_.Dispose();
 						}
 					}
+
+					//write the log events still buffered
+					TimeoutCallback(null);
 				}
 			}
 			//call base

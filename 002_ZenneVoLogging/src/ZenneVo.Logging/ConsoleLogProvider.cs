@@ -12,7 +12,7 @@ namespace ZenneVo.Logging
 	{
 		#region Attributes
 
-		private string itemFormat_="[{Timestamp:yyyyMMdd hhmmss}] {LevelName}: {Source} {Category} {Message} {Details}";
+		private string itemFormat_="[{Timestamp:yyyyMMdd HHmmss}] {LevelName}: {Source} {Category} {Message} {Details}";
 		private Regex timestampRegex_=null;
 		private object writelock_=new object();
 
@@ -107,8 +107,16 @@ namespace ZenneVo.Logging
 				{
 					//borrow instance
 					FilterProvider filter=(FilterProvider)provider.GetNextInstance();
-					if(!filter.Accept(item))
-						return;
+					try
+					{
+						if(!filter.Accept(item))
+							return;
+					}
+					finally
+					{
+						//return filter so it can be reused by another thread
+						filter.ReturnToPool();
+					}
 				}
 
 				//enter lock
@@ -178,7 +186,7 @@ namespace ZenneVo.Logging
 				s=s.Replace("{Category}",item.Category);
 				s=s.Replace("{Message}",item.Message);
 				s=s.Replace("{Details}",item.Details);
-				s=s.Replace("{Timestamp}",item.Timestamp.ToString("yyyyMMdd:hhmmss"));
+				s=s.Replace("{Timestamp}",item.Timestamp.ToString("yyyyMMdd:HHmmss"));
 
 				
 				//timestamp
@@ -194,8 +202,8 @@ namespace ZenneVo.Logging
 					//apply timestamp format to timestamp
 					string output = timestamp.ToString(dateformat);
 
-					//replace the original string
-					s = timestampRegex_.Replace(s, output);
+					//replace each macro with the timestamp in its own format
+					s = timestampRegex_.Replace(s, m => timestamp.ToString(m.Groups["val"].Value));
 				}
 				
 				

@@ -38,8 +38,16 @@ namespace ZenneVo.Logging
 				{
 					//borrow instance
 					FilterProvider filter=(FilterProvider)provider.GetNextInstance();
-					if(!filter.Accept(item))
-						return;
+					try
+					{
+						if(!filter.Accept(item))
+							return;
+					}
+					finally
+					{
+						//return filter so it can be reused by another thread
+						filter.ReturnToPool();
+					}
 				}
 
 				//create message
@@ -97,8 +105,16 @@ namespace ZenneVo.Logging
 				{
 					//borrow instance
 					FilterProvider filter=(FilterProvider)provider.GetNextInstance();
-					if(!filter.Accept(ex,source,category,details))
-						return;
+					try
+					{
+						if(!filter.Accept(ex,source,category,details))
+							return;
+					}
+					finally
+					{
+						//return filter so it can be reused by another thread
+						filter.ReturnToPool();
+					}
 				}
 
 				//create message

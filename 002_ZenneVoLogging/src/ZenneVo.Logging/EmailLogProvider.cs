@@ -186,8 +186,16 @@ namespace ZenneVo.Logging
 				{
 					//borrow instance
 					FilterProvider filter=(FilterProvider)provider.GetNextInstance();
-					if(!filter.Accept(item))
-						return;
+					try
+					{
+						if(!filter.Accept(item))
+							return;
+					}
+					finally
+					{
+						//return filter so it can be reused by another thread
+						filter.ReturnToPool();
+					}
 				}
 
 				//create message

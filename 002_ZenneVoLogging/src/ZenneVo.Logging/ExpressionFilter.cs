@@ -14,7 +14,7 @@ namespace ZenneVo.Logging
 
 		private string propertyName_=string.Empty;
 		private string expression_=string.Empty;
-		private Regex regex_=null;
+		private Regex regex_=new Regex(string.Empty,RegexOptions.Compiled);
 
 		#endregion
 
@@ -156,7 +156,7 @@ namespace ZenneVo.Logging
 					matched=regex_.IsMatch(item.Details);
 					break;
 				case "TIMESTAMP":
-					string timestamp=item.Timestamp.ToString("yyyyMMdd:hhmmss");
+					string timestamp=item.Timestamp.ToString("yyyyMMdd:HHmmss");
 					matched=regex_.IsMatch(timestamp);
 					break;
 			}

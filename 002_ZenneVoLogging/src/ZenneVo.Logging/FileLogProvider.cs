@@ -358,7 +358,7 @@ namespace ZenneVo.Logging
 				s=s.Replace("{Category}",item.Category);
 				s=s.Replace("{Message}",item.Message);
 				s=s.Replace("{Details}",item.Details);
-				s=s.Replace("{Timestamp}",item.Timestamp.ToString("yyyyMMdd:hhmmss"));
+				s=s.Replace("{Timestamp}",item.Timestamp.ToString("yyyyMMdd:HHmmss"));
 
 				
 				//timestamp
@@ -374,8 +374,8 @@ namespace ZenneVo.Logging
 					//apply timestamp format to timestamp
 					string output = timestamp.ToString(dateformat);
 
-					//replace the original string
-					s = timestampRegex_.Replace(s, output);
+					//replace each macro with the timestamp in its own format
+					s = timestampRegex_.Replace(s, m => timestamp.ToString(m.Groups["val"].Value));
 				}
 				
 				

@@ -405,7 +405,15 @@ namespace ZenneVo.Logging
 					return;
 
 				//write log event
-				log.Fail(ex,"ZenneVo.Logging.LogProvider.HandleException()");
+				try
+				{
+					log.Fail(ex,"ZenneVo.Logging.LogProvider.HandleException()");
+				}
+				finally
+				{
+					//return provider so it can be reused by another thread
+					log.ReturnToPool();
+				}
 			}
 			catch
 			{}

@@ -16,9 +16,10 @@ namespace ZenneVo.Logging
 	public class SessionLogProvider : LogProvider
 	{
 		private string targetProviderNames_ = string.Empty;
-		private string[] targetProviders_ = null;
+		private string[] targetProviders_ = new string[0];
 		private int bufferSize_ = 32;
 		private object writelock_ = new object();
+		private object targetsLock_ = new object();
 		
 		/// <summary>
 		/// Constructs a new SessionLogProvider instance. This constructor is used internally.
@@ -36,7 +37,7 @@ namespace ZenneVo.Logging
 			set 
 			{
 				if (IsDisposed) {throw new ObjectDisposedException(this.Name, "This log has been disposed.");}
-				lock(targetProviderNames_)
+				lock(targetsLock_)
 				{
 					if (value == null) 
 					{
@@ -117,13 +118,25 @@ namespace ZenneVo.Logging
 			if (IsDisposed) {throw new ObjectDisposedException(this.Name, "This log has been disposed.");}
 			try
 			{
-				if (HttpContext.Current.Session == null) return;
+				bool buffering = HttpContext.Current != null && HttpContext.Current.Session != null;
 				ZenneVo.Provider.Provider tempItem = FilterManager.Providers[FilterName];
 				FilterProvider item2;
 				if (tempItem != null)
 				{
 					item2 = (FilterProvider) tempItem.GetNextInstance();
-					if (!item2.Accept(item)) return;
+					try
+					{
+						if (!item2.Accept(item)) return;
+					}
+					finally
+					{
+						item2.ReturnToPool();
+					}
+				}
+				if (!buffering)
+				{
+					WriteToTargets(new LogEvent[] {item});
+					return;
 				}
 
 				
@@ -131,9 +144,8 @@ namespace ZenneVo.Logging
 				lock (writelock_)
 				{
 					events = GetSessionBuffer();
-					if (events.Count >= bufferSize_) events.RemoveAt(0);
 					events.Add(item);
-					if (item.Level <= 256)
+					if (item.Level <= 256 || events.Count >= bufferSize_)
 					{
 						LogEvent[] ev = null;
 						ev = new LogEvent[events.Count];
@@ -174,7 +186,14 @@ namespace ZenneVo.Logging
 								log = (LogProvider) tempLog.GetNextInstance();
 								if (log != null)
 								{
-									log.Write(items);
+									try
+									{
+										log.Write(items);
+									}
+									finally
+									{
+										log.ReturnToPool();
+									}
 								}
 							}
 	

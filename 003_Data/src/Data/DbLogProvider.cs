@@ -78,7 +78,11 @@ namespace ZenneVo.Logging.Data
 			if (filter != null)
 			{
 				FilterProvider p = (FilterProvider)filter.GetNextInstance();
-				if (!p.Accept(item)) return;
+				try
+				{
+					if (!p.Accept(item)) return;
+				}
+				finally { p.ReturnToPool(); }
 			}
 
 			// Write the log item.

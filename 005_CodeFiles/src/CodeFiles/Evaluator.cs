@@ -160,7 +160,11 @@ namespace ZenneVo.Reflection {
 			}
 			CompilerResults results = codeProvider.CreateCompiler().CompileAssemblyFromDom(cpars, unit);
 			if (results.Errors.HasErrors) {
-				throw new Exception(results.Errors.ToString());
+				string errors = string.Empty;
+				foreach (CompilerError error in results.Errors) {
+					errors += error.ToString() + Environment.NewLine;
+				}
+				throw new Exception(errors);
 			}
 			this.cachedAssem = results.CompiledAssembly;
 			this.cachedType = cachedAssem.GetType(compileNamespace + "." + this.name, true);

@@ -105,7 +105,7 @@ namespace ZenneVo.Reflection {
 			if (type == null || type.Length == 0) {
 				return null;
 			}
-			int index = type.IndexOf(",");
+			int index = type.IndexOf(",", Math.Max(0, type.LastIndexOf("]")));
 			string typeName;
 			string assembly;
 			if (index == -1) {
@@ -123,11 +123,11 @@ namespace ZenneVo.Reflection {
 			if (type != null) return type;
 			type = assem.GetType(typeName, false, true);
 			if (type != null) return type;
-			//fall back to using search type (based on presence of type name in a type that is defined in assembly)
+			//fall back to using search type (based on a type defined in assembly whose full name ends with the type name)
 			Type[] types = assem.GetTypes();
 			for (int i = 0; i < types.Length; i++) {
 				Type curType = (Type)types.GetValue(i);
-				if (curType.FullName.IndexOf(typeName) >= 0) {
+				if (curType.FullName.EndsWith("." + typeName)) {
 					//matched type
 					return curType;
 				}
@@ -189,7 +189,7 @@ namespace ZenneVo.Reflection {
 					throw e;
 				}
 			}
-			if (val.GetType() != pType) {
+			if (val != null && !pType.IsAssignableFrom(val.GetType())) {
 				if (ignoreErrors == true) {
 					return;
 				}
@@ -214,7 +214,7 @@ namespace ZenneVo.Reflection {
 		}
 		public static void SetPropertyValue(object source, string propertyName, object val, bool ignoreErrors) {
 			Type type = source.GetType();
-			Type valType = val.GetType();
+			Type valType = (val != null) ? val.GetType() : null;
 
 			PropertyInfo pi = type.GetProperty(propertyName);
 			if (pi == null) {
@@ -228,7 +228,7 @@ namespace ZenneVo.Reflection {
 			Type pType = pi.PropertyType;
 			object convVal = val;
 			TypeConverter tc = TypeDescriptor.GetConverter(pType);
-			if (tc != null && tc.CanConvertFrom(valType)) {
+			if (tc != null && val != null && tc.CanConvertFrom(valType)) {
 				try {
 					convVal = tc.ConvertFrom(val);
 				} catch (Exception e) {
@@ -238,7 +238,7 @@ namespace ZenneVo.Reflection {
 					throw e;
 				}
 			}
-			if (!pType.IsAssignableFrom(convVal.GetType())) {
+			if (convVal != null && !pType.IsAssignableFrom(convVal.GetType())) {
 				if (ignoreErrors == true) {
 					return;
 				}

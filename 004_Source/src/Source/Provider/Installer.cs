@@ -32,6 +32,7 @@ namespace ZenneVo.Provider
 					InstallComponentInfo comp = new InstallComponentInfo();
 					comp.AssemblyName = file;
 					comp.Name = "Assembly could not be loaded for file.";
+					col.Add(comp);
 				} 
 				else
 				{
@@ -203,11 +204,17 @@ namespace ZenneVo.Provider
 					throw new ArgumentException("The specified provider name does not exist.");
 
 				ProviderBase base_prov = prov_.GetNextInstance();
-				
-				prov.Messages = base_prov.Install();
+				try
+				{
+					prov.Messages = base_prov.Install();
 
-				prov.ComponentVersion = base_prov.ComponentVersion;
-				prov.DatasourceVersion = base_prov.DataSourceVersion;
+					prov.ComponentVersion = base_prov.ComponentVersion;
+					prov.DatasourceVersion = base_prov.DataSourceVersion;
+				}
+				finally
+				{
+					base_prov.ReturnToPool();
+				}
 
 				//It's a pre-defined collection.
 			} 
@@ -249,11 +256,17 @@ namespace ZenneVo.Provider
 					throw new ArgumentException("The specified provider name does not exist.");
 
 				ProviderBase base_prov = prov_.GetNextInstance();
-				
-				prov.Messages = base_prov.UnInstall();
+				try
+				{
+					prov.Messages = base_prov.UnInstall();
 
-				prov.ComponentVersion = base_prov.ComponentVersion;
-				prov.DatasourceVersion = base_prov.DataSourceVersion;
+					prov.ComponentVersion = base_prov.ComponentVersion;
+					prov.DatasourceVersion = base_prov.DataSourceVersion;
+				}
+				finally
+				{
+					base_prov.ReturnToPool();
+				}
 
 				//It's a pre-defined collection.
 			} 

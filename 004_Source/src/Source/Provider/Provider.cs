@@ -23,7 +23,7 @@ namespace ZenneVo.Provider
 
 			_name				= name;
 			providerType_		= type;
-			_providerTypeName	= type.FullName;
+			_providerTypeName	= (type != null) ? type.FullName : null;
 
 			// Handle common attributes.
 			string strPooled = attributes["pooled"];
@@ -396,7 +396,8 @@ namespace ZenneVo.Provider
 						else
 						{
 							oRet.ResetTimer();
-							this.poolLoanedItems_.Add(oRet.GetHashCode(), oRet);
+							lock (this.poolLoanedItems_.SyncRoot)
+								this.poolLoanedItems_.Add(oRet.GetHashCode(), oRet);
 
 							if (this.reportPerformance_)
 							{
@@ -424,7 +425,8 @@ namespace ZenneVo.Provider
 				{
 					oRet.Initialize(this.Name, this._providerAttributes);
 				}
-				this.poolLoanedItems_.Add(oRet.GetHashCode(), oRet);
+				lock (this.poolLoanedItems_.SyncRoot)
+					this.poolLoanedItems_.Add(oRet.GetHashCode(), oRet);
 
 				if (this.reportPerformance_)
 				{
@@ -493,11 +495,10 @@ namespace ZenneVo.Provider
 		/// </summary>
 		private void TimeoutCallback(object state)
 		{
-			//Test to see if we are disposed first.
+			//A callback already queued when the pool was disposed has nothing left to do.
 			if (this.isDisposed_)
 			{
-				throw new ObjectDisposedException(this._name, 
-					"The provider pool has been disposed.");
+				return;
 			}
 
 			ICollection oColLoaned;

@@ -113,7 +113,7 @@ namespace ZenneVo.Provider
 			{
 				if (this.timer_ != null)
 				{
-					this.timer_.Change(this.timeOut_, -1);
+					this.timer_.Change(this.timeOut_ * 1000, -1);
 					this.pool_.Insert(this);
 				}
 			}
@@ -121,10 +121,10 @@ namespace ZenneVo.Provider
 
 		private void TimeoutCallback(object state)
 		{
-			//Test to see if we are disposed first.
+			//A callback already queued when the provider was disposed has nothing left to do.
 			if (this.isDisposed_)
 			{
-				throw new ObjectDisposedException("The Provider has already been disposed.");
+				return;
 			}
 	
 			//Mark the block timed out.

@@ -228,7 +228,7 @@ namespace ZenneVo.Provider
     /// </summary> 
     void ICollection.CopyTo(System.Array array, int index) 
     { 
-      _indexValues.CopyTo(array, index); 
+      _providers.CopyTo(array, index); 
     } 
 
     /// <summary> 

@@ -102,8 +102,9 @@ namespace ZenneVo.Provider
 						if(nameAttribute != null)
 						{
 							provider = providers_[nameAttribute.Value];
+							if(provider != null)
+								providers_.Remove(provider.Name);
 						}
-						providers_.Remove(provider.Name);
 						break;
 					case "clear":
 						providers_.Clear();
