@@ -365,14 +365,8 @@ namespace ZenneVo.Logging
 				Match match=timestampRegex_.Match(s);
 				if(match!=null && match.Length > 0 && match.Groups["val"].Value.Length>0)
 				{
-					//get timestamp format
-					string dateformat = match.Groups["val"].Value;
-
 					//get timestamp value
 					DateTime timestamp=item.Timestamp;
-
-					//apply timestamp format to timestamp
-					string output = timestamp.ToString(dateformat);
 
 					//replace each macro with the timestamp in its own format
 					s = timestampRegex_.Replace(s, m => timestamp.ToString(m.Groups["val"].Value));
