@@ -38,10 +38,10 @@ namespace ZenneVo.Reflection {
 			if (assembly == null) {
 				return foundTypes;
 			}
-			Array types = assembly.GetTypes();
+			Type[] types = assembly.GetTypes();
 			//search assembly for the desired type and types derived from it
 			for (int i = 0; i < types.Length; i++) {
-				Type curType = (Type)types.GetValue(i);
+				Type curType = types[i];
 				if (includeSelf && curType == desiredType) {
 					//add to collection if it is same type
 					foundTypes.Add(curType);
@@ -126,7 +126,7 @@ namespace ZenneVo.Reflection {
 			//fall back to using search type (based on a type defined in assembly whose full name ends with the type name)
 			Type[] types = assem.GetTypes();
 			for (int i = 0; i < types.Length; i++) {
-				Type curType = (Type)types.GetValue(i);
+				Type curType = types[i];
 				if (curType.FullName.EndsWith("." + typeName)) {
 					//matched type
 					return curType;
@@ -147,8 +147,7 @@ namespace ZenneVo.Reflection {
 				if (type == null) {
 					return null;
 				}
-				object obj = Activator.CreateInstance(type);
-				return obj;
+				return Activator.CreateInstance(type);
 			} catch (Exception e) {
 				if (ignoreErrors) {
 					return null;
