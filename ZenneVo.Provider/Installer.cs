@@ -96,19 +96,19 @@ namespace ZenneVo.Provider
 						for (int j = 0; j < oPCol.Count; j++)
 						{
 							InstallProviderInfo prov = new InstallProviderInfo();
-							ProviderBase prov_base = oPCol[j].GetNextInstance();
+							ProviderBase instance = oPCol[j].GetNextInstance();
 							try
 							{
-								prov.AssemblyName = prov_base.GetType().Assembly.FullName;
-								prov.TypeName = prov_base.GetType().FullName;
-								prov.ComponentVersion = prov_base.ComponentVersion;
-								prov.DatasourceVersion = prov_base.DataSourceVersion;
-								prov.Name = prov_base.Name;
+								prov.AssemblyName = instance.GetType().Assembly.FullName;
+								prov.TypeName = instance.GetType().FullName;
+								prov.ComponentVersion = instance.ComponentVersion;
+								prov.DatasourceVersion = instance.DataSourceVersion;
+								prov.Name = instance.Name;
 								comp.Providers.Add(prov);
 							} 
 							finally
 							{
-								prov_base.ReturnToPool();
+								instance.ReturnToPool();
 							}
 						}
 					} 
@@ -119,14 +119,14 @@ namespace ZenneVo.Provider
 							InstallProviderInfo prov = new InstallProviderInfo();
 							object o = oIList[j];
 
-							ProviderBase prov_base = o as ProviderBase;
-							if (prov_base != null)
+							ProviderBase instance = o as ProviderBase;
+							if (instance != null)
 							{
-								prov.AssemblyName = prov_base.GetType().Assembly.FullName;
-								prov.TypeName = prov_base.GetType().FullName;
-								prov.ComponentVersion = prov_base.ComponentVersion;
-								prov.DatasourceVersion = prov_base.DataSourceVersion;
-								prov.Name = prov_base.Name;
+								prov.AssemblyName = instance.GetType().Assembly.FullName;
+								prov.TypeName = instance.GetType().FullName;
+								prov.ComponentVersion = instance.ComponentVersion;
+								prov.DatasourceVersion = instance.DataSourceVersion;
+								prov.Name = instance.Name;
 								comp.Providers.Add(prov);
 							}
 						}
@@ -198,22 +198,22 @@ namespace ZenneVo.Provider
 			//Install the named provider.
 			if (oPCol != null)
 			{
-				Provider prov_ = oPCol[name];
+				Provider pool = oPCol[name];
 
-				if (prov_ == null)
+				if (pool == null)
 					throw new ArgumentException("The specified provider name does not exist.");
 
-				ProviderBase base_prov = prov_.GetNextInstance();
+				ProviderBase instance = pool.GetNextInstance();
 				try
 				{
-					prov.Messages = base_prov.Install();
+					prov.Messages = instance.Install();
 
-					prov.ComponentVersion = base_prov.ComponentVersion;
-					prov.DatasourceVersion = base_prov.DataSourceVersion;
+					prov.ComponentVersion = instance.ComponentVersion;
+					prov.DatasourceVersion = instance.DataSourceVersion;
 				}
 				finally
 				{
-					base_prov.ReturnToPool();
+					instance.ReturnToPool();
 				}
 
 				//It's a pre-defined collection.
@@ -224,12 +224,12 @@ namespace ZenneVo.Provider
 				{
 					object obj = oIList[j];
 
-					ProviderBase base_ = obj as ProviderBase;
-					if (base_ != null && base_.Name == name)
+					ProviderBase instance = obj as ProviderBase;
+					if (instance != null && instance.Name == name)
 					{
-						prov.Messages = base_.Install();
-						prov.ComponentVersion = base_.ComponentVersion;
-						prov.DatasourceVersion = base_.DataSourceVersion;
+						prov.Messages = instance.Install();
+						prov.ComponentVersion = instance.ComponentVersion;
+						prov.DatasourceVersion = instance.DataSourceVersion;
 						return;
 					}
 				}
@@ -250,22 +250,22 @@ namespace ZenneVo.Provider
 			//Uninstall the named provider.
 			if (oPCol != null)
 			{
-				Provider prov_ = oPCol[name];
+				Provider pool = oPCol[name];
 
-				if (prov_ == null)
+				if (pool == null)
 					throw new ArgumentException("The specified provider name does not exist.");
 
-				ProviderBase base_prov = prov_.GetNextInstance();
+				ProviderBase instance = pool.GetNextInstance();
 				try
 				{
-					prov.Messages = base_prov.UnInstall();
+					prov.Messages = instance.UnInstall();
 
-					prov.ComponentVersion = base_prov.ComponentVersion;
-					prov.DatasourceVersion = base_prov.DataSourceVersion;
+					prov.ComponentVersion = instance.ComponentVersion;
+					prov.DatasourceVersion = instance.DataSourceVersion;
 				}
 				finally
 				{
-					base_prov.ReturnToPool();
+					instance.ReturnToPool();
 				}
 
 				//It's a pre-defined collection.
@@ -276,12 +276,12 @@ namespace ZenneVo.Provider
 				{
 					object obj = oIList[j];
 
-					ProviderBase base_ = obj as ProviderBase;
-					if (base_ != null && base_.Name == name)
+					ProviderBase instance = obj as ProviderBase;
+					if (instance != null && instance.Name == name)
 					{
-						prov.Messages = base_.UnInstall();
-						prov.ComponentVersion = base_.ComponentVersion;
-						prov.DatasourceVersion = base_.DataSourceVersion;
+						prov.Messages = instance.UnInstall();
+						prov.ComponentVersion = instance.ComponentVersion;
+						prov.DatasourceVersion = instance.DataSourceVersion;
 						return;
 					}
 				}

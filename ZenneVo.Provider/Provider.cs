@@ -110,7 +110,7 @@ namespace ZenneVo.Provider
 
 			if (this.providerType_ == null)
 			{
-				throw new System.ArgumentNullException(string.Format("The type name must be specified."));
+				throw new System.ArgumentNullException("The type name must be specified.");
 			}
 
 			//Create a pooled provider if the pool flag is set to true.
@@ -165,10 +165,10 @@ namespace ZenneVo.Provider
 				}
 			}
 
-			XmlAttribute attPoolSzie = attributes["poolSize"];
-			if (attPoolSzie != null)
+			XmlAttribute attPoolSize = attributes["poolSize"];
+			if (attPoolSize != null)
 			{
-				string strPoolSize = attPoolSzie.Value;
+				string strPoolSize = attPoolSize.Value;
 				try
 				{
 					if (strPoolSize != null && strPoolSize.Trim().Length > 0)

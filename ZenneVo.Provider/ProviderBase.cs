@@ -35,8 +35,7 @@ namespace ZenneVo.Provider
 		{
 			get
 			{
-				System.Version ver = this.GetType().Assembly.GetName().Version;
-				return ver.ToString();
+				return this.GetType().Assembly.GetName().Version.ToString();
 			}
 		}
 
