@@ -2,8 +2,6 @@ using System.Configuration;
 
 using ZenneVo.Provider;
 
-using Config = System.Configuration.ConfigurationException;
-
 namespace ZenneVo.Data
 {
    /// <summary>

@@ -6,9 +6,6 @@ using System.Collections.Specialized;
 
 using ZenneVo.Provider;
 
-using GenericDataType = System.Data.DbType;
-using NativeParameterDirection = System.Data.ParameterDirection;
-
 namespace ZenneVo.Data
 {
    /// <summary>
@@ -194,7 +191,7 @@ namespace ZenneVo.Data
          {
             #region AsDateTime
 
-            case GenericDataType.DateTime:
+            case DbType.DateTime:
                DateTime dateTime = DateTime.MinValue;
                if (prm.Value != null)
                {
@@ -218,10 +215,10 @@ namespace ZenneVo.Data
 
             #region AsString
 
-            case GenericDataType.String:
-            case GenericDataType.AnsiString:
-            case GenericDataType.AnsiStringFixedLength:
-            case GenericDataType.StringFixedLength:
+            case DbType.String:
+            case DbType.AnsiString:
+            case DbType.AnsiStringFixedLength:
+            case DbType.StringFixedLength:
                string s = string.Empty;
                if (prm.Value != null)
                {
@@ -243,14 +240,14 @@ namespace ZenneVo.Data
 
             #region AsInteger
 
-            case GenericDataType.Byte:
-            case GenericDataType.Int16:
-            case GenericDataType.Int32:
-            case GenericDataType.Int64:
-            case GenericDataType.SByte:
-            case GenericDataType.UInt16:
-            case GenericDataType.UInt32:
-            case GenericDataType.UInt64:
+            case DbType.Byte:
+            case DbType.Int16:
+            case DbType.Int32:
+            case DbType.Int64:
+            case DbType.SByte:
+            case DbType.UInt16:
+            case DbType.UInt32:
+            case DbType.UInt64:
                long intValue = -1;
 
                if (prm.Value != null)
@@ -276,7 +273,7 @@ namespace ZenneVo.Data
 
             #region AsFloat
 
-            case GenericDataType.Double:
+            case DbType.Double:
             {
                double val = double.NaN;
                if (prm.Value != null)
@@ -300,7 +297,7 @@ namespace ZenneVo.Data
 
             #region AsGuid
 
-            case GenericDataType.Guid:
+            case DbType.Guid:
                Guid gd = Guid.Empty;
                if (prm.Value != null)
                {
@@ -349,7 +346,7 @@ namespace ZenneVo.Data
          for (int i = 0; i < proc.Parameters.Count; i++)
          {
             Parameter param = proc.Parameters[i];
-            if (param.Direction != NativeParameterDirection.Input)
+            if (param.Direction != ParameterDirection.Input)
             {
                this.FillOutputParameter(cmd, param);
             }
@@ -668,7 +665,7 @@ namespace ZenneVo.Data
       /// Если столбец не найден и ignoreErrors = false.</exception>
       public double GetDouble(IDataRecord record, string name, int defaultValue)
       {
-         return this.GetDouble(record, name, (double)defaultValue, false);
+         return this.GetDouble(record, name, defaultValue, false);
       }
       /// <summary>
       /// Возвращает вещественное 64-битное (double, Double) значение указанного 

@@ -9,7 +9,7 @@ namespace ZenneVo.Data
    public class Parameter : ICloneable
    {
       // Имя параметра процедуры. Форматно-связанное отображение имени
-      // достигается с помощью ForatParameterName.
+      // достигается с помощью FormatParameterName.
       private string name_ = string.Empty;
       // Тип значения параметра
       private DbType type_ = DbType.AnsiString;

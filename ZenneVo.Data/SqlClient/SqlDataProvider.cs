@@ -42,8 +42,7 @@ namespace ZenneVo.Data.SqlClient
          {
             this.BeginTransaction();
 
-            SqlConnection conn = conn_;
-            using (SqlCommand cmd = new SqlCommand(proc.Name, conn))
+            using (SqlCommand cmd = new SqlCommand(proc.Name, conn_))
             {
                cmd.CommandType = CommandType.StoredProcedure;
                cmd.Transaction = trans_;
@@ -55,7 +54,7 @@ namespace ZenneVo.Data.SqlClient
 
                if (conn_.State != ConnectionState.Open)
                {
-                  conn.Open();
+                  conn_.Open();
                }
 
 
@@ -100,8 +99,7 @@ namespace ZenneVo.Data.SqlClient
          {
             this.BeginTransaction();
 
-            SqlConnection conn = conn_;
-            using (SqlCommand cmd = new SqlCommand(proc.Name, conn))
+            using (SqlCommand cmd = new SqlCommand(proc.Name, conn_))
             {
                cmd.CommandType = CommandType.StoredProcedure;
                cmd.Transaction = trans_;
@@ -113,7 +111,7 @@ namespace ZenneVo.Data.SqlClient
 
                if (conn_.State != ConnectionState.Open)
                {
-                  conn.Open();
+                  conn_.Open();
                }
 
                result = cmd.ExecuteNonQuery();
@@ -162,11 +160,10 @@ namespace ZenneVo.Data.SqlClient
             int result = 0;
 
             this.BeginTransaction();
-            SqlConnection conn = conn_;
             using (SqlCommand cmd = new SqlCommand())
             {
                // Передача команды транзакции
-               cmd.Connection =  conn;
+               cmd.Connection =  conn_;
                cmd.Transaction = trans_;
 
                // Исполнение скрипта
@@ -220,11 +217,10 @@ namespace ZenneVo.Data.SqlClient
             object result = 0;
 
             this.BeginTransaction();
-            SqlConnection conn = conn_;
             using (SqlCommand cmd = new SqlCommand())
             {
                // Передача команды транзакции
-               cmd.Connection =  conn;
+               cmd.Connection =  conn_;
                cmd.Transaction = trans_;
 
                // Исполнение скрипта
