@@ -50,11 +50,11 @@ namespace ZenneVo.Logging
 		/// </returns>
 		public static string GetName(int level)
 		{
-			if(level<=256)
+			if(level<=Error)
 				return "Error";
-			else if(level<=512)
+			else if(level<=Warning)
 				return "Warning";
-			else if(level<=1024)
+			else if(level<=Info)
 				return "Info";
 			else
 				return "Verbose";

@@ -29,7 +29,7 @@ namespace ZenneVo.Logging
 		/// <param name="source">The source of the log event.</param>
 		public LogEvent(Exception ex, string source)
 		{
-			this.Level = 256;
+			this.Level = Logging.Level.Error;
 			Source = source;
 			Message = ex.Message;
 			Details = ex.ToString();
@@ -43,7 +43,7 @@ namespace ZenneVo.Logging
 		/// <param name="category">The logical category of the log event.</param>
 		public LogEvent(Exception ex, string source, string category)
 		{
-			this.Level = 256;
+			this.Level = Logging.Level.Error;
 			Source = source;
 			Category = category;
 			Message = ex.Message;
@@ -59,7 +59,7 @@ namespace ZenneVo.Logging
 		/// <param name="details">The detailed description of the log event.</param>
 		public LogEvent(Exception ex, string source, string category, string details)
 		{
-			this.Level = 256;
+			this.Level = Logging.Level.Error;
 			Source = source;
 			Category = category;
 			Message = ex.Message;

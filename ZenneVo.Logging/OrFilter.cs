@@ -56,10 +56,10 @@ namespace ZenneVo.Logging
 			base.Initialize (name, configValue);
 
 			//FilterName
-			string Ors = configValue["FilterNames"]; 
-			if (Ors != null)
+			string filterNames = configValue["FilterNames"]; 
+			if (filterNames != null)
 			{
-				if (Ors.Length > 0) {FilterNames = Ors.Trim();}
+				if (filterNames.Length > 0) {FilterNames = filterNames.Trim();}
 			}	
 		}
 
@@ -74,10 +74,10 @@ namespace ZenneVo.Logging
 			bool accept = true;
 			for (int i = 0; i < filters_.Length; i++)
 			{
-				Provider.Provider filterTemp = FilterManager.Providers[filters_[i]];
-				if (filterTemp != null)
+				Provider.Provider provider = FilterManager.Providers[filters_[i]];
+				if (provider != null)
 				{
-					FilterProvider filter = (FilterProvider) filterTemp.GetNextInstance();;
+					FilterProvider filter = (FilterProvider) provider.GetNextInstance();
 					if (filter != null)
 					{
 						try

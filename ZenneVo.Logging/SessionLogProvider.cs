@@ -80,21 +80,21 @@ namespace ZenneVo.Logging
 			base.Initialize (name, configValue);
 
 			//Provider Names
-			string pn = configValue["TargetProviderNames"]; 
-			if (pn != null)
+			string providerNames = configValue["TargetProviderNames"]; 
+			if (providerNames != null)
 			{
-				if (pn.Length > 0) {this.TargetProviderNames = pn.Trim();}
+				if (providerNames.Length > 0) {this.TargetProviderNames = providerNames.Trim();}
 			}	
 
 			//Buffer Size
-			string bs = configValue["BufferSize"]; 
-			if (bs != null)
+			string bufferSize = configValue["BufferSize"]; 
+			if (bufferSize != null)
 			{
-				if (bs.Length > 0) 
+				if (bufferSize.Length > 0) 
 				{
 					try
 					{
-						this.BufferSize = int.Parse(bs);
+						this.BufferSize = int.Parse(bufferSize);
 					}
 					catch (Exception ex)
 					{
@@ -119,18 +119,18 @@ namespace ZenneVo.Logging
 			try
 			{
 				bool buffering = HttpContext.Current != null && HttpContext.Current.Session != null;
-				ZenneVo.Provider.Provider tempItem = FilterManager.Providers[FilterName];
-				FilterProvider item2;
-				if (tempItem != null)
+				Provider.Provider provider = FilterManager.Providers[FilterName];
+				FilterProvider filter;
+				if (provider != null)
 				{
-					item2 = (FilterProvider) tempItem.GetNextInstance();
+					filter = (FilterProvider) provider.GetNextInstance();
 					try
 					{
-						if (!item2.Accept(item)) return;
+						if (!filter.Accept(item)) return;
 					}
 					finally
 					{
-						item2.ReturnToPool();
+						filter.ReturnToPool();
 					}
 				}
 				if (!buffering)
@@ -145,13 +145,12 @@ namespace ZenneVo.Logging
 				{
 					events = GetSessionBuffer();
 					events.Add(item);
-					if (item.Level <= 256 || events.Count >= bufferSize_)
+					if (item.Level <= Level.Error || events.Count >= bufferSize_)
 					{
-						LogEvent[] ev = null;
-						ev = new LogEvent[events.Count];
-						events.CopyTo(ev, 0);
+						LogEvent[] items = new LogEvent[events.Count];
+						events.CopyTo(items, 0);
 						events.Clear();
-						WriteToTargets(ev);
+						WriteToTargets(items);
 					}
 					SetSessionBuffer(events);
 				}
@@ -174,16 +173,16 @@ namespace ZenneVo.Logging
 			{
 				for (int i = 0; i < targetProviders_.Length; i++)
 				{
-					string provider = targetProviders_[i];
-					if (provider != null) 
+					string name = targetProviders_[i];
+					if (name != null) 
 					{
-						if (provider.Trim().Length != 0)
+						if (name.Trim().Length != 0)
 						{
-							Provider.Provider tempLog = Log.Providers[provider];
+							Provider.Provider provider = Log.Providers[name];
 							LogProvider log;
-							if (tempLog != null)
+							if (provider != null)
 							{
-								log = (LogProvider) tempLog.GetNextInstance();
+								log = (LogProvider) provider.GetNextInstance();
 								if (log != null)
 								{
 									try
@@ -214,12 +213,12 @@ namespace ZenneVo.Logging
 
 		private ArrayList GetSessionBuffer()
 		{
-			ArrayList ep = HttpContext.Current.Session["ZenneVo.Logging.Web.SessionLogBuffer"] as ArrayList;
-			if (ep == null)
+			ArrayList buffer = HttpContext.Current.Session["ZenneVo.Logging.Web.SessionLogBuffer"] as ArrayList;
+			if (buffer == null)
 			{
-				ep = new ArrayList(bufferSize_);
+				buffer = new ArrayList(bufferSize_);
 			}
-			return ep;
+			return buffer;
 		}
 	}
 }
