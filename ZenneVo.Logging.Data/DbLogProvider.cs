@@ -37,7 +37,7 @@ namespace ZenneVo.Logging.Data
 				try
 				{
 
-					string resource = (string) InternalResource.GetResourceString(this,
+					string resource = InternalResource.GetResourceString(this,
 						"ZenneVo.Logging.Data.Scripts.SQL.Installer.VersionCheck.sql",
 						true);
 
@@ -74,15 +74,15 @@ namespace ZenneVo.Logging.Data
 		public override void Write(LogEvent item)
 		{
 			// Check the filter.
-			Provider.Provider filter = FilterManager.Providers[FilterName];
-			if (filter != null)
+			Provider.Provider filterProvider = FilterManager.Providers[FilterName];
+			if (filterProvider != null)
 			{
-				FilterProvider p = (FilterProvider)filter.GetNextInstance();
+				FilterProvider filter = (FilterProvider)filterProvider.GetNextInstance();
 				try
 				{
-					if (!p.Accept(item)) return;
+					if (!filter.Accept(item)) return;
 				}
-				finally { p.ReturnToPool(); }
+				finally { filter.ReturnToPool(); }
 			}
 
 			// Write the log item.
@@ -107,14 +107,14 @@ namespace ZenneVo.Logging.Data
 			{
 				output.Add("Updating tables.");
 				provider.ExecuteNonQuery(
-					(string)InternalResource.GetResourceString(this,
+					InternalResource.GetResourceString(this,
 						"ZenneVo.Logging.Data.Scripts.SQL.Tables.Log.sql")
 					);
 				output.Add("  Log OK");
 
 				output.Add("Updating procedures.");
 				provider.ExecuteNonQuery(
-					(string)InternalResource.GetResourceString(this,
+					InternalResource.GetResourceString(this,
 						"ZenneVo.Logging.Data.Scripts.SQL.Procs.SaveLog.sql")
 					);
 				output.Add("  SaveLog OK");
@@ -138,7 +138,7 @@ namespace ZenneVo.Logging.Data
 
 				output.Add("Uninstall started.");
 				provider.ExecuteNonQuery(
-					(string)InternalResource.GetResourceString(this,
+					InternalResource.GetResourceString(this,
 						"ZenneVo.Logging.Data.Scripts.SQL.Installer.UnInstall.sql")
 					);
 				output.Add("Completed Successfully!");

@@ -7,14 +7,14 @@ namespace ZenneVo.Logging.Data
 	[ProviderInstaller("ZenneVo Database Logger", "Providers")]
 	public class InstallSupport
 	{
-		private static ProviderBaseCollection controllers_ = null;
+		private static ProviderBaseCollection providers_ = null;
 
 		static InstallSupport()
 		{
-			controllers_ = new ProviderBaseCollection();
+			providers_ = new ProviderBaseCollection();
 			DbLogProvider provider = new DbLogProvider();
 			provider.Initialize("DbLogProvider", new NameValueCollection());
-			controllers_.Add(provider);
+			providers_.Add(provider);
 		}
 
 		/// <summary>Ctor</summary>
@@ -25,7 +25,7 @@ namespace ZenneVo.Logging.Data
 		/// <summary>The providers for the base.</summary>
 		public static ProviderBaseCollection Providers
 		{
-			get { return controllers_; }
+			get { return providers_; }
 		}
 	}
 }
